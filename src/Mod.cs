@@ -17,6 +17,8 @@ using Il2CppSLZ.Marrow.Warehouse;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(JumpSpawner.Mod), "Jump Spawner", "1.0.0", null)]
+
 namespace JumpSpawner
 {
     public class Mod : MelonMod
